@@ -1,0 +1,9 @@
+namespace CommonCS
+{
+    /// <summary>
+    /// Declares no members, so an instance carries no state.
+    /// </summary>
+    public class HMP4
+    {
+    }
+}

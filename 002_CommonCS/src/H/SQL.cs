@@ -1,0 +1,9 @@
+namespace H {
+    /// <summary>
+    /// Contains only an empty constructor.
+    /// </summary>
+    public class SQL {
+        public SQL() {
+        }
+    }
+}
