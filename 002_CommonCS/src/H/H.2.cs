@@ -697,6 +697,17 @@ namespace H
         }
 
     }
+    public struct GeoInfo
+    {
+        public string sCountry;
+        public string sregion;
+        public string scity;
+        public string spostalCode;
+        public double dlatitude;
+        public double dlongitude;
+        public string smetroCode;
+        public string sareaCode;
+    }
     public struct PriceEarning
     {
         public double dPriceOfZeroEarning; //price

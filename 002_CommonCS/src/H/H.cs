@@ -175,6 +175,14 @@ namespace H
 
     }
   
+    /// <summary>
+    /// One bool held by reference, so a caller and a decoder share the same flag.
+    /// </summary>
+    public class boolClass
+    {
+        public bool bValue;
+    }
+
     public class General
     {
         /// <summary>

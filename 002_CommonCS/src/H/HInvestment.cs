@@ -13,6 +13,7 @@ using System.Web;
 using System.Web.Hosting;
 using System.Text.RegularExpressions;
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 
 
 
@@ -2648,6 +2649,20 @@ namespace H
                 dtUpdate = dtMax;
             }
             return dtUpdate;
+        }
+
+        private static CommonCS.ServiceReferenceLogSilverlightEnabled.LogSilverlightEnabledClient _utility;
+        /// <summary>
+        /// The logging client, made from the host application's configuration on first use.
+        /// </summary>
+        private static CommonCS.ServiceReferenceLogSilverlightEnabled.LogSilverlightEnabledClient utility
+        {
+            get
+            {
+                if (_utility == null)
+                    _utility = new CommonCS.ServiceReferenceLogSilverlightEnabled.LogSilverlightEnabledClient();
+                return _utility;
+            }
         }
 
         public enum RatingChange  {UP_GRADE,DOWN_GRADE};

@@ -21,4 +21,27 @@ namespace CommonCS.ServiceReferenceLogSilverlightEnabled {
         [System.ServiceModel.OperationContractAttribute(Action="urn:LogSilverlightEnabled/SendeEMail", ReplyAction="urn:LogSilverlightEnabled/SendeEMailResponse")]
         void SendeEMail(string sSubject, string sMessage, string sToAddress, string sFromAddress);
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class LogSilverlightEnabledClient : System.ServiceModel.ClientBase<LogSilverlightEnabled>, LogSilverlightEnabled {
+        
+        public LogSilverlightEnabledClient() {
+        }
+        
+        public void LogSilverlightSupport(string sMessage, string IP) {
+            base.Channel.LogSilverlightSupport(sMessage, IP);
+        }
+        
+        public void LogMessage(string sMessage) {
+            base.Channel.LogMessage(sMessage);
+        }
+        
+        public void ReceiveEMail(string sSubject, string sMessage, string sFromAddress, string sToAddress) {
+            base.Channel.ReceiveEMail(sSubject, sMessage, sFromAddress, sToAddress);
+        }
+        
+        public void SendeEMail(string sSubject, string sMessage, string sToAddress, string sFromAddress) {
+            base.Channel.SendeEMail(sSubject, sMessage, sToAddress, sFromAddress);
+        }
+    }
 }
