@@ -743,9 +743,7 @@ namespace Bysync
 
                 foreach (Match m in files)
                 {
-                    // This test checks lowercase "<dir>", while the other listing filters check
-                    // "<DIR>".
-                    if (string.IsNullOrEmpty(m.Groups["dir"].Value) || (m.Groups["dir"].Value != @"<dir>" && m.Groups["dir"].Value != @"d"))
+                    if (string.IsNullOrEmpty(m.Groups["dir"].Value) || (m.Groups["dir"].Value != @"<DIR>" && m.Groups["dir"].Value != @"d"))
                         names.Add(m.Groups["name"].Value);
                 }
 
