@@ -168,7 +168,7 @@ namespace CommonCS
         {
             base.PopulateData();
             listData.AddRange(major_brand);
-            listData.AddRange(BitConverter.GetBytes(minor_version));
+            listData.AddRange(BitConverter.GetBytes(minor_version).Reverse());
             if (compatible_brands != null)
             {
                 foreach (string sCompatibleBrand in compatible_brands)

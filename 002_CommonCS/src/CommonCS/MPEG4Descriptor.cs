@@ -71,7 +71,7 @@ namespace CommonCS
     }
     public class ProfileLevelIndicationIndexDescriptor : BaseDescriptor
     {
-        const byte profileLevelIndicationIndexDescrTag = 0x05;
+        const byte profileLevelIndicationIndexDescrTag = 0x14;
         public byte profileLevelIndicationIndex;
         public ProfileLevelIndicationIndexDescriptor()
             : base(profileLevelIndicationIndexDescrTag)

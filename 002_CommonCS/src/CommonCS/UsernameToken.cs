@@ -100,7 +100,7 @@ namespace CommonCS
 
             // MapPath needs HttpContext.Current, so this header can only be written during an
             // ASP.NET request; outside one, a NullReferenceException is thrown.
-            string filePath = HttpContext.Current.Request.MapPath("/Content/header_ws__usernametoken.xml");
+            string filePath = HttpContext.Current.Request.MapPath("/Content/Header WS-UsernameToken.xml");
             string sOutputText = File.ReadAllText(filePath);
 
             string text = File.ReadAllText(path);

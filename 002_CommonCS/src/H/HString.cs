@@ -14,7 +14,7 @@ namespace H {
         public static void ParseStringToList(string sSource, string sDelimiter, ArrayList alResult) {
             alResult.Clear();
             while (sSource.IndexOf(sDelimiter) > -1) {
-                sSource = sSource.Remove(sSource.IndexOf(sDelimiter), sDelimiter.Length);
+                sSource = sSource.Remove(0, sSource.IndexOf(sDelimiter) + sDelimiter.Length);
                 string s;
                 if (sSource.IndexOf(sDelimiter) < 0) {
                     s = sSource;
