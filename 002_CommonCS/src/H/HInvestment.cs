@@ -1118,15 +1118,13 @@ namespace H
                             if (strField.Length >= 5)
                             {
                                 string sValue = Regex.Match(strField[1], @">\d+").Value;
-                                // The lazy \d+? matches a single digit, so only the first digit of
-                                // these two counts is kept.
-                                sValue = Regex.Match(sValue, @"\d+?").Value;
+                                sValue = Regex.Match(sValue, @"\d+").Value;
                                 if (sValue.Length > 0)
                                 {
                                     iarCurrentMont[i] = Convert.ToInt16(sValue);
                                 }
                                 sValue = Regex.Match(strField[2], @">\d+").Value;
-                                sValue = Regex.Match(sValue, @"\d+?").Value;
+                                sValue = Regex.Match(sValue, @"\d+").Value;
                                 if (sValue.Length > 0)
                                 {
                                     iarLastMonth[i] = Convert.ToInt16(sValue);
@@ -1288,7 +1286,7 @@ namespace H
             catch (Exception)
             {
             }
-            match = Regex.Match(sContent, @"Day's Range:.+?(?<object1>\d+?\.\d+?).+?-.+?(?<object2>\d+?\.\d+?)", RegexOptions.Singleline);
+            match = Regex.Match(sContent, @"Day's Range:.+?(?<object1>\d+?\.\d+).+?-.+?(?<object2>\d+?\.\d+)", RegexOptions.Singleline);
             try
             {
                 stockAll.fMinPrice = Single.Parse(match.Groups["object1"].Value);
@@ -1303,7 +1301,7 @@ namespace H
             catch (Exception)
             {
             }
-            match = Regex.Match(sContent, @"52wk Range:.+?(?<object1>\d+?\.\d+?).+?-.+?(?<object2>\d+?\.\d+?)", RegexOptions.Singleline);
+            match = Regex.Match(sContent, @"52wk Range:.+?(?<object1>\d+?\.\d+).+?-.+?(?<object2>\d+?\.\d+)", RegexOptions.Singleline);
             try
             {
                 stockAll.fFiftyTwoWkMin = Single.Parse(match.Groups["object1"].Value);

@@ -1,0 +1,94 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml.Linq;
+using H;
+using Xunit;
+
+namespace CommonCS.Tests
+{
+    [Collection("Loopback web")]
+    public class WebPageTests
+    {
+        readonly LoopbackWeb web;
+
+        public WebPageTests(LoopbackWeb web)
+        {
+            this.web = web;
+        }
+
+        [Fact]
+        public void TextBetweenMarkersAndItsMistakes()
+        {
+            web.Serve("http://pages.example/markers.html", "<html><p>Price: [12.50] USD</p></html>");
+            web.Serve("http://pages.example/plain.html", "<html><p>No price today</p></html>");
+            Assert.Equal("12.50", HHTML.GetTextBetweenMarkers("http://pages.example/markers.html", "[", "]"));
+            Assert.Equal(string.Empty, HHTML.GetTextBetweenMarkers("http://pages.example/plain.html", "[", "]"));
+
+            // A refused connection gives the WebException's own message.
+            string sClosed = "http://127.0.0.1:" + TestServers.FreePort() + "/";
+            WebException we = Assert.Throws<WebException>(() => WebRequest.Create(sClosed).GetResponse());
+            Assert.Equal(we.Message, HHTML.GetTextBetweenMarkers(sClosed, "[", "]"));
+        }
+
+        [Fact]
+        public void WebPageTextAndItsErrorPath()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), "commoncs-eventlog"));
+            web.Serve("http://pages.example/quote.html", "<html>quote page</html>");
+            Assert.Equal("<html>quote page</html>", HHTML.GetWebPageText("http://pages.example/quote.html"));
+            Assert.Equal("<html>quote page</html>", HHTML.GetWebPageText("http://pages.example/quote.html", new EventLog()));
+            // A 404 is not the server's "try later" error: nothing is returned and it is logged.
+            Assert.Equal(string.Empty, HHTML.GetWebPageText("http://pages.example/missing.html"));
+            Assert.Equal(string.Empty, HHTML.GetWebPageText("http://pages.example/missing.html", new EventLog()));
+            using (EventLog el = new EventLog("Application"))
+            {
+                Assert.Contains(el.Entries.Cast<EventLogEntry>(), e => e.Source == "HIO.GetWebPageText" && e.Message.Contains("http://pages.example/missing.html"));
+            }
+        }
+
+        [Fact]
+        public void TableRowsOfAFetchedPage()
+        {
+            web.Serve("http://pages.example/table.html",
+                "<html><body><table class=\"head\"><tr><td>Menu</td></tr></table>\n" +
+                "<table class=yfnc border=0><tr class=\"hdr\"><td nowrap>Symbol</td><td>&nbsp;Last</td></tr>" +
+                "<tr><td><a href=\"/q?s=AT&T\"><b>AT&T</b></a></td><td><font color=red>25.10</font><br></td></tr>" +
+                "<tr><td><img src=\"x.png\">IBM</td><td>128.45</td></tr></table></body></html>");
+            string sPage = HHTML.GetWebPageText("http://pages.example/table.html");
+            ArrayList al = HHTML.GetTableRows(sPage, "Symbol");
+            Assert.Equal(new[] { "SymbolLast", "AT&T25.10", "IBM128.45" }, al.Cast<XElement>().Select(x => x.Value).ToArray());
+            Assert.Throws<ArgumentOutOfRangeException>(() => HHTML.GetTableRows(sPage, "Volume"));
+        }
+
+        [Fact]
+        public void WebClientWithTimeOutGivesUpOnASilentServer()
+        {
+            web.Serve("http://pages.example/client.html", "fetched by WebClient");
+            using (WebClientWithTimeOut wc = new WebClientWithTimeOut())
+            {
+                Assert.Equal("fetched by WebClient", wc.DownloadString("http://pages.example/client.html"));
+            }
+
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                using (WebClientWithTimeOut wc = new WebClientWithTimeOut(500))
+                {
+                    Stopwatch sw = Stopwatch.StartNew();
+                    WebException we = Assert.Throws<WebException>(() => wc.DownloadString("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/"));
+                    Assert.Equal(WebExceptionStatus.Timeout, we.Status);
+                    Assert.True(sw.ElapsedMilliseconds < 10000);
+                }
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+    }
+}
