@@ -124,10 +124,8 @@ namespace CommonCS.Tests
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(sBase + uri.PathAndQuery);
                     request.Proxy = null;
                     request.Method = asRequest[0];
-                    foreach (string sHeader in new[] { "Content-Type", "SOAPAction" })
-                    {
-                        if (dictHeaders.ContainsKey(sHeader)) request.Headers[sHeader] = dictHeaders[sHeader];
-                    }
+                    if (dictHeaders.ContainsKey("Content-Type")) request.ContentType = dictHeaders["Content-Type"];
+                    if (dictHeaders.ContainsKey("SOAPAction")) request.Headers["SOAPAction"] = dictHeaders["SOAPAction"];
                     if (abBody.Length > 0)
                     {
                         using (Stream s = request.GetRequestStream()) s.Write(abBody, 0, abBody.Length);
