@@ -1,16 +1,37 @@
 // Stand-in for the outside LogSilverlightEnabled logging web service that HInvestment's
-// `utility` client reaches through the host application's configuration. It implements the
-// contract of CommonCS.ServiceReferenceLogSilverlightEnabled with a WCF ServiceHost on 127.0.0.1
-// and keeps every message it receives, so a test can read them.
+// `utility` client reaches through the host application's configuration. It declares the
+// service's contract itself, as the service does: the same name, namespace and actions as the
+// client's ServiceReferenceLogSilverlightEnabled contract in CommonCS. Under Mono this type also
+// lets the client's configured contract name resolve by type name, without Mono scanning the types
+// of CommonCS (whose WPF types cannot load there). It runs as a WCF ServiceHost on 127.0.0.1 and
+// keeps every message it receives, so a test can read them.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using CommonCS.ServiceReferenceLogSilverlightEnabled;
+
+namespace ServiceReferenceLogSilverlightEnabled
+{
+    [ServiceContract(Namespace = "")]
+    public interface LogSilverlightEnabled
+    {
+        [OperationContract(Action = "urn:LogSilverlightEnabled/LogSilverlightSupport", ReplyAction = "urn:LogSilverlightEnabled/LogSilverlightSupportResponse")]
+        void LogSilverlightSupport(string sMessage, string IP);
+
+        [OperationContract(Action = "urn:LogSilverlightEnabled/LogMessage", ReplyAction = "urn:LogSilverlightEnabled/LogMessageResponse")]
+        void LogMessage(string sMessage);
+
+        [OperationContract(Action = "urn:LogSilverlightEnabled/ReceiveEMail", ReplyAction = "urn:LogSilverlightEnabled/ReceiveEMailResponse")]
+        void ReceiveEMail(string sSubject, string sMessage, string sFromAddress, string sToAddress);
+
+        [OperationContract(Action = "urn:LogSilverlightEnabled/SendeEMail", ReplyAction = "urn:LogSilverlightEnabled/SendeEMailResponse")]
+        void SendeEMail(string sSubject, string sMessage, string sToAddress, string sFromAddress);
+    }
+}
 
 namespace CommonCS.Stubs
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
-    public class LoggingService : LogSilverlightEnabled, IDisposable
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    public class LoggingService : ServiceReferenceLogSilverlightEnabled.LogSilverlightEnabled, IDisposable
     {
         readonly ServiceHost host;
         readonly List<string> listMessages = new List<string>();
@@ -18,7 +39,7 @@ namespace CommonCS.Stubs
         public LoggingService(string sAddress)
         {
             host = new ServiceHost(this);
-            host.AddServiceEndpoint(typeof(LogSilverlightEnabled), new BasicHttpBinding(), sAddress);
+            host.AddServiceEndpoint(typeof(ServiceReferenceLogSilverlightEnabled.LogSilverlightEnabled), new BasicHttpBinding(), sAddress);
             host.Open();
         }
 
