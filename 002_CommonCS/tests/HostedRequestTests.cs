@@ -45,6 +45,20 @@ namespace CommonCS.Tests
     }
 
     /// <summary>
+    /// A page that checks for downgrades of the stocks it follows, as a site's page would.
+    /// </summary>
+    public class RatingChangePage : Page
+    {
+        public List<string> listChanged;
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            listChanged = HInvestment.GetTickersRatingChange(this, new List<string> { "ZED", "ACME" }, HInvestment.RatingChange.DOWN_GRADE);
+        }
+    }
+
+    /// <summary>
     /// Runs inside an ASP.NET application domain made by ApplicationHost, so that HttpContext and
     /// MapPath behave as they do in a hosting application. Only strings cross back.
     /// </summary>
@@ -83,6 +97,33 @@ namespace CommonCS.Tests
             BeginRequest("default.aspx", "");
             dict["ApplicationURL"] = HHTML.GetFullApplicationURL(HttpContext.Current.Request);
             return dict;
+        }
+
+        public string[] InsiderTrades(int iProxyPort)
+        {
+            BeginRequest("insiders.aspx", "");
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + iProxyPort + "/", true);
+            return HInvestment.GetNewInsiderStockTrades(new HttpServerUtilityWrapper(HttpContext.Current.Server))
+                .Select(t => string.Join("|", t.sTicker, t.sInsider, t.sType, t.iShares, t.fPrice, t.dtReport.ToString("yyyy-MM-dd HH:mm"), t.dtTrade.ToString("yyyy-MM-dd")))
+                .ToArray();
+        }
+
+        /// <summary>
+        /// Gives the tickers found, then the check time the page wrote back to its cookie.
+        /// </summary>
+        public string[] TickersRatingChange(int iProxyPort, string sLastCheck)
+        {
+            BeginRequest("ratings.aspx", "");
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + iProxyPort + "/", true);
+            if (sLastCheck != null)
+            {
+                HttpCookie cookie = new HttpCookie("UserInfo");
+                cookie["LastDowngradeCheckTime"] = sLastCheck;
+                HttpContext.Current.Request.Cookies.Add(cookie);
+            }
+            RatingChangePage page = new RatingChangePage();
+            ((IHttpHandler)page).ProcessRequest(HttpContext.Current);
+            return page.listChanged.Concat(new[] { HttpContext.Current.Response.Cookies["UserInfo"]["LastDowngradeCheckTime"] }).ToArray();
         }
 
         public string WriteSecurityHeader(string sUserName, string sPassword)
@@ -133,7 +174,7 @@ namespace CommonCS.Tests
 
     public class HostedRequestTests
     {
-        static readonly Lazy<AspNetHost> host = new Lazy<AspNetHost>(CreateHost);
+        internal static readonly Lazy<AspNetHost> host = new Lazy<AspNetHost>(CreateHost);
 
         static AspNetHost CreateHost()
         {

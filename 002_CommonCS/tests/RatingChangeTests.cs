@@ -64,6 +64,38 @@ namespace CommonCS.Tests
         }
 
         [Fact]
+        public void PageKeepsTheLastCheckInItsCookie()
+        {
+            ServeRatingChanges(web);
+            string[] asResult = HostedRequestTests.host.Value.TickersRatingChange(web.Port, new DateTime(2010, 3, 2).ToString());
+            Assert.Equal(new[] { "ZED", new DateTime(2010, 3, 4, 9, 15, 0).ToString() }, asResult);
+            // Without a cookie the check starts from today, after every change on the pages.
+            Assert.Equal(new[] { DateTime.Parse(DateTime.Now.ToShortDateString()).ToString() },
+                HostedRequestTests.host.Value.TickersRatingChange(web.Port, null));
+        }
+
+        [Fact]
+        public void InsiderTradesFromEveryDatedPage()
+        {
+            string sCenter = "<html><body><table><tr><td>Menu</td></tr></table><table><tr><td><center>" +
+                "<a href=\"insider_report_0303.html\">Mar 3</a> <a href=\"insider_report_0302.html\">Mar 2</a></center>" +
+                "<div><h1><b>{0}</b></h1></div><table id=\"insidertbdet\">" +
+                "<tr><th>Ticker</th><th>Company</th><th>Insider</th><th>Type</th><th>Shares</th><th>Price</th></tr>{1}</table></td></tr></table></body></html>";
+            string sRow = "<tr><td><a href=\"/t\">{0}</a></td><td>Co</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>x</td><td>{5}</td><td>{6}</td></tr>";
+            web.Serve("http://insider-monitor.com/insider_stock_trading_report.html", string.Format(sCenter, "March 4, 2010",
+                string.Format(sRow, "AT&amp;T", "Smith John", "Purchase", "1000", "25.10", "16:05", "2010-03-02") +
+                string.Format(sRow, "", "Doe Jane", "Sale", "250.0", "25.40", "17:30", "2010-03-03")));
+            web.Serve("http://insider-monitor.com/insider_report_0303.html", string.Format(sCenter, "March 3, 2010",
+                string.Format(sRow, "ACME", "Roe Rick", "Purchase", "5,000", "12.00", "09:00", "2010-03-01")));
+            web.Serve("http://insider-monitor.com/insider_report_0302.html", string.Format(sCenter, "March 2, 2010", ""));
+
+            Assert.Equal(new[] {
+                "AT&T|Smith John|Purchase|1000|25.1|2010-03-04 16:05|2010-03-02",
+                "AT&T|Doe Jane|Sale|250|25.4|2010-03-04 17:30|2010-03-03",
+                "ACME|Roe Rick|Purchase|5000|12|2010-03-03 09:00|2010-03-01" }, HostedRequestTests.host.Value.InsiderTrades(web.Port));
+        }
+
+        [Fact]
         public void UnreadableItemIsLoggedToTheLoggingService()
         {
             // The address of the logging service is the one in the test application's configuration.
