@@ -20,7 +20,6 @@ namespace CommonCS.Tests
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly Dictionary<string, string> dictPages = new Dictionary<string, string>();
         readonly Dictionary<string, string> dictForward = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        readonly List<string> listRequested = new List<string>();
         readonly IWebProxy proxyBefore = WebRequest.DefaultWebProxy;
 
         public LoopbackWeb()
@@ -46,11 +45,6 @@ namespace CommonCS.Tests
         public void Forward(string sHost, string sBase)
         {
             lock (dictPages) dictForward[sHost] = sBase;
-        }
-
-        public bool WasRequested(string sUrl)
-        {
-            lock (dictPages) return listRequested.Contains(sUrl);
         }
 
         void Accept()
@@ -111,7 +105,6 @@ namespace CommonCS.Tests
                 byte[] abReply;
                 lock (dictPages)
                 {
-                    listRequested.Add(uri.AbsoluteUri);
                     dictPages.TryGetValue(uri.AbsoluteUri, out sPage);
                     dictForward.TryGetValue(uri.Host, out sBase);
                 }
