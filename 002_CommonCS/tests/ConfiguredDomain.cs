@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using H;
 
 namespace CommonCS.Tests
@@ -33,7 +32,7 @@ namespace CommonCS.Tests
 
         public string[] GetRantingChange(int iProxyPort, string sPattern, DateTime dt)
         {
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + iProxyPort + "/", true);
+            LoopbackWeb.UseProxy(iProxyPort);
             return HInvestment.GetRantingChange(sPattern, ref dt).ToArray();
         }
 

@@ -70,8 +70,7 @@ namespace CommonCS.Tests
         [Fact]
         public void EventLogEntryIsWrittenUnderItsSource()
         {
-            // Mono's local event log keeps entries as files; the setting stays for the whole run.
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "commoncs-eventlog"));
+            TestServers.UseLocalEventLog();
             string sSource = "HIOTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
             HIO.WriteEvengLog(sSource, "first message", EventLogEntryType.Warning);
             HIO.WriteEvengLog(sSource, "second message", EventLogEntryType.Error);

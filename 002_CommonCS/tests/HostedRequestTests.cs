@@ -102,7 +102,7 @@ namespace CommonCS.Tests
         public string[] InsiderTrades(int iProxyPort)
         {
             BeginRequest("insiders.aspx", "");
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + iProxyPort + "/", true);
+            LoopbackWeb.UseProxy(iProxyPort);
             return HInvestment.GetNewInsiderStockTrades(new HttpServerUtilityWrapper(HttpContext.Current.Server))
                 .Select(t => string.Join("|", t.sTicker, t.sInsider, t.sType, t.iShares, t.fPrice, t.dtReport.ToString("yyyy-MM-dd HH:mm"), t.dtTrade.ToString("yyyy-MM-dd")))
                 .ToArray();
@@ -114,7 +114,7 @@ namespace CommonCS.Tests
         public string[] TickersRatingChange(int iProxyPort, string sLastCheck)
         {
             BeginRequest("ratings.aspx", "");
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + iProxyPort + "/", true);
+            LoopbackWeb.UseProxy(iProxyPort);
             if (sLastCheck != null)
             {
                 HttpCookie cookie = new HttpCookie("UserInfo");
@@ -255,6 +255,14 @@ namespace CommonCS.Tests
             int iPort = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return iPort;
+        }
+
+        /// <summary>
+        /// Mono's local event log keeps entries as files; the setting stays for the whole run.
+        /// </summary>
+        public static void UseLocalEventLog()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "commoncs-eventlog"));
         }
     }
 }

@@ -24,7 +24,7 @@ namespace CommonCS.Tests
         public InvestmentPageTests(LoopbackWeb web)
         {
             this.web = web;
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), "commoncs-eventlog"));
+            TestServers.UseLocalEventLog();
         }
 
         [Fact]

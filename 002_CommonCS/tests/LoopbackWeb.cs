@@ -26,7 +26,15 @@ namespace CommonCS.Tests
         {
             listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port + "/", true);
+            UseProxy(Port);
+        }
+
+        /// <summary>
+        /// Sends this domain's web requests through the proxy on iPort, loopback addresses aside.
+        /// </summary>
+        public static void UseProxy(int iPort)
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + iPort + "/", true);
         }
 
         public int Port

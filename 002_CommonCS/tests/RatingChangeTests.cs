@@ -20,7 +20,7 @@ namespace CommonCS.Tests
             this.web = web;
         }
 
-        public static string Item(string sTitle, string sCreated)
+        static string Item(string sTitle, string sCreated)
         {
             return "<li><div class=\"views-field-title\"><span><a href=\"/n\">" + sTitle + "</a></span></div>" +
                 "<div class=\"views-field-created\"><span>" + sCreated + "</span></div></li>";
@@ -29,13 +29,13 @@ namespace CommonCS.Tests
         /// <summary>
         /// The list sits where the reader's path looks for it: body/div/div[2]/div/div[2]/div/div[2]/div/ul.
         /// </summary>
-        public static string Page(params string[] asItems)
+        static string Page(params string[] asItems)
         {
             return "<html><body><div><div>Header</div><div><div><div>Menu</div><div><div><div>Side</div><div><div><ul>"
                 + string.Concat(asItems) + "</ul></div></div></div></div></div></div></div></body></html>";
         }
 
-        public static void ServeRatingChanges(LoopbackWeb web)
+        static void ServeRatingChanges(LoopbackWeb web)
         {
             web.Serve(sPage1, Page(
                 Item("Goldman Sachs Upgrades Acme Corp (ACME) to Buy", "03/04/2010 - 10:30"),

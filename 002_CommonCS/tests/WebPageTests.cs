@@ -37,7 +37,7 @@ namespace CommonCS.Tests
         [Fact]
         public void WebPageTextAndItsErrorPath()
         {
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), "commoncs-eventlog"));
+            TestServers.UseLocalEventLog();
             web.Serve("http://pages.example/quote.html", "<html>quote page</html>");
             Assert.Equal("<html>quote page</html>", HHTML.GetWebPageText("http://pages.example/quote.html"));
             Assert.Equal("<html>quote page</html>", HHTML.GetWebPageText("http://pages.example/quote.html", new EventLog()));
