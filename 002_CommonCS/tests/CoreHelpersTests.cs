@@ -184,9 +184,9 @@ namespace CommonCS.Tests
             htParameters["PE"] = new LinearRegressionParameters(0, 1, 10, 0, 5);
             Hashtable htIndustry = new Hashtable();
             htIndustry["Tech"] = htParameters;
-            Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 0), HInvestment.GetInvestmentColor(htIndustry, "Tech", "PE", 9f));
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0), HInvestment.GetInvestmentColor(htIndustry, "Tech", "PE", 9f));
             Assert.Equal(System.Drawing.Color.FromArgb(0, 255, 0), HInvestment.GetInvestmentColor(htIndustry, "Tech", "PE", 11f));
-            Assert.Equal(System.Drawing.Color.FromArgb(128, 255, 0), HInvestment.GetInvestmentColor(htIndustry, "Other", "PE", 11f));
+            Assert.Equal(System.Drawing.Color.FromArgb(128, 128, 0), HInvestment.GetInvestmentColor(htIndustry, "Other", "PE", 11f));
         }
 
         [Fact]

@@ -551,7 +551,7 @@ namespace H
                     result.dlatitude = (double)objReader["latitude"];
                     result.dlongitude = (double)objReader["longitude"];
                     result.smetroCode = objReader["metroCode"].ToString();
-                    result.sareaCode = objReader["metroCode"].ToString();
+                    result.sareaCode = objReader["areaCode"].ToString();
                 }
                 objReader.Close();
             }
@@ -827,7 +827,7 @@ namespace H
         }
         public override string ToString()
         {
-            return string.Format("({0},{1},{2},{3},{4}", sName, fAve, fStdev, fCorrelation, iDigit);
+            return string.Format("({0},{1},{2},{3},{4})", sName, fAve, fStdev, fCorrelation, iDigit);
         }
     }
 }

@@ -1202,8 +1202,7 @@ namespace H
         }
         public static void UpdateETF ( DataTable dt, OleDbDataAdapter oldbAdptr)
         {
-
-
+            oldbAdptr.Update(dt);
         } 
         /// <summary>
         /// Fields that cannot be parsed stay NaN, or DateTime.MinValue for the date, so callers can
@@ -2017,7 +2016,6 @@ namespace H
                     }
                 }
             }
-            G = 255;
             return System.Drawing.Color.FromArgb(R, G, B);
         }
         /// <summary>
