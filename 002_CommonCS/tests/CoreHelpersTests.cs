@@ -58,6 +58,8 @@ namespace CommonCS.Tests
             Assert.Equal(0.0, da, 10);
 
             Assert.Equal(-2.0, HMath.GetLinearSlope(new ArrayList { 6.0, 4.0, 2.0 }, new ArrayList { 1.0, 2.0, 3.0 }), 10);
+            // Decimals, as a database gives them, and whole numbers are converted to doubles.
+            Assert.Equal(-2.0, HMath.GetLinearSlope(new ArrayList { 6m, 4m, 2m }, new ArrayList { 1, 2, 3 }), 10);
         }
 
         [Fact]
@@ -169,7 +171,7 @@ namespace CommonCS.Tests
             Assert.Equal(0.12f, HInvestment.ParseFinancialFloat("12%"), 5);
             Assert.Equal(-7f, HInvestment.ParseFinancialFloat("-7"));
             Assert.True(float.IsNaN(HInvestment.ParseFinancialFloat("N/A")));
-            Assert.Throws<ArgumentOutOfRangeException>(() => HInvestment.ParseFinancialFloat(""));
+            Assert.True(float.IsNaN(HInvestment.ParseFinancialFloat("")));
         }
 
         [Fact]
@@ -249,6 +251,8 @@ namespace CommonCS.Tests
             HInvestment.UpdateKSField(sContent, "Beta", "Beta:", typeof(float), dr);
             HInvestment.UpdateKSField(sContent, "FiscalYearEnds", "Fiscal Year Ends:", typeof(DateTime), dr);
             HInvestment.UpdateKSField(sContent, "Sector", "Sector:", typeof(string), dr);
+            // A label missing from the page leaves its field alone.
+            HInvestment.UpdateKSField(sContent, "Beta", "Shares Short:", typeof(float), dr);
             Assert.Equal(4.765e10, (float)dr["MarketCap"], 1e4);
             Assert.True(dr.IsNull("Beta"));
             Assert.Equal(new DateTime(2010, 6, 30), dr["FiscalYearEnds"]);

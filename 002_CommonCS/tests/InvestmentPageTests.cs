@@ -5,6 +5,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using CommonCS.restfulwebservicesReference;
 using CommonCS.Stubs;
 using H;
@@ -155,6 +156,13 @@ namespace CommonCS.Tests
             Assert.Equal(new[] { 5000000f, 4500000f, 7000000f, 4500000f }, abs.Select(b => b.fTotalCurrentAssets).ToArray());
             Assert.Equal(-1200000f, abs[0].fAccountsPayable);
             Assert.Equal(1900000f, abs[1].fTotalStockholderEquity);
+
+            // A page that writes every table tag in capitals.
+            string sUpper = Regex.Replace(BalanceSheetPage("Dec 31, 2009", "Sep 30, 2009", "1,000", "5,000"), "</?t[rd]", m => m.Value.ToUpper());
+            web.Serve("http://finance.yahoo.com/q/bs?s=UP", sUpper);
+            web.Serve("http://finance.yahoo.com/q/bs?s=UP&annual", sUpper);
+            abs = HInvestment.GetBalanceSheet("UP");
+            Assert.Equal(new[] { 1000000f, 900000f, 1000000f, 900000f }, abs.Select(b => b.fCashAndCashEquivalents).ToArray());
 
             web.Serve("http://finance.yahoo.com/q/bs?s=NONE", "<html>No balance sheet</html>");
             web.Serve("http://finance.yahoo.com/q/bs?s=NONE&annual", "<html>No balance sheet</html>");

@@ -61,6 +61,12 @@ namespace CommonCS.Tests
             DateTime dtDown = new DateTime(2010, 3, 2);
             Assert.Equal(new[] { "ZED" }, HInvestment.GetRantingChange("downgrade", ref dtDown).ToArray());
             Assert.Equal(new DateTime(2010, 3, 4, 9, 15, 0), dtDown);
+
+            // Page two is read against the last check too, not against page one's newest date.
+            web.Serve(sPage2, Page(Item("UBS downgrades Beta Labs (BETA) to Sell", "03/03/2010 - 16:45")));
+            dtDown = new DateTime(2010, 3, 2);
+            Assert.Equal(new[] { "ZED", "BETA" }, HInvestment.GetRantingChange("downgrade", ref dtDown).ToArray());
+            Assert.Equal(new DateTime(2010, 3, 4, 9, 15, 0), dtDown);
         }
 
         [Fact]

@@ -27,11 +27,14 @@ namespace CommonCS.Tests
             web.Serve("http://pages.example/plain.html", "<html><p>No price today</p></html>");
             Assert.Equal("12.50", HHTML.GetTextBetweenMarkers("http://pages.example/markers.html", "[", "]"));
             Assert.Equal(string.Empty, HHTML.GetTextBetweenMarkers("http://pages.example/plain.html", "[", "]"));
+            // An end marker before the start marker is passed over.
+            web.Serve("http://pages.example/early.html", "<html><p>Range] Price: [12.50] USD</p></html>");
+            Assert.Equal("12.50", HHTML.GetTextBetweenMarkers("http://pages.example/early.html", "[", "]"));
 
-            // A refused connection gives the WebException's own message.
+            // A refused connection gives no text.
             string sClosed = "http://127.0.0.1:" + TestServers.FreePort() + "/";
-            WebException we = Assert.Throws<WebException>(() => WebRequest.Create(sClosed).GetResponse());
-            Assert.Equal(we.Message, HHTML.GetTextBetweenMarkers(sClosed, "[", "]"));
+            Assert.Throws<WebException>(() => WebRequest.Create(sClosed).GetResponse());
+            Assert.Equal(string.Empty, HHTML.GetTextBetweenMarkers(sClosed, "[", "]"));
         }
 
         [Fact]
@@ -62,6 +65,9 @@ namespace CommonCS.Tests
             ArrayList al = HHTML.GetTableRows(sPage, "Symbol");
             Assert.Equal(new[] { "SymbolLast", "AT&T25.10", "IBM128.45" }, al.Cast<XElement>().Select(x => x.Value).ToArray());
             Assert.Throws<ArgumentOutOfRangeException>(() => HHTML.GetTableRows(sPage, "Volume"));
+            // A table written over several lines.
+            al = HHTML.GetTableRows("<html><table>\n<tr><td>Symbol</td><td>Last</td></tr>\n<tr><td>IBM</td><td>128.45</td></tr>\n</table></html>", "Symbol");
+            Assert.Equal(new[] { "SymbolLast", "IBM128.45" }, al.Cast<XElement>().Select(x => x.Value).ToArray());
         }
 
         [Fact]

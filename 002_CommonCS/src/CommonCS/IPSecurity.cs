@@ -97,6 +97,7 @@ namespace CommonCS
                     var endpointPTZ = new EndpointAddress(GetCorrectedONVIFUrl(Address, d.capabilities.PTZ.XAddr));
                     Binding bindingPTZ = CreateBinding();
                     PTZClient PTZc = new PTZClient(bindingPTZ, endpointPTZ);
+                    PTZc.Endpoint.Behaviors.Add(new CustomeBehavior(sUserName, sPassword));
                     try
                     {
                         d.aPTZConfiguration = PTZc.GetConfigurations();

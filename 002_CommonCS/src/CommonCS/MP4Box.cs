@@ -606,6 +606,7 @@ namespace CommonCS
                     throw new Exception("The compressorname must have less than 31 characters.  The current one is: " + value);
                 }
                 byte[] temp = System.Text.Encoding.UTF8.GetBytes(value);
+                Array.Clear(_compressorname, 0, _compressorname.Length);
                 _compressorname[0] = (byte)temp.Length;
                 temp.CopyTo(_compressorname,1);
             }

@@ -118,11 +118,10 @@ namespace CommonCS
             }
             if (URL_Flag)
             {
-                // Needs a non-null URLstring. The length byte counts characters, which equals the
-                // bytes written only for ASCII.
-                URLlength = (byte)URLstring.Length;
-                listData.Add(URLlength);
+                // Needs a non-null URLstring. The length byte counts the UTF-8 bytes written.
                 byte[] ab = System.Text.Encoding.UTF8.GetBytes(URLstring);
+                URLlength = (byte)ab.Length;
+                listData.Add(URLlength);
                 listData.AddRange(ab);
             }
             if (OCRstreamFlag)

@@ -78,6 +78,7 @@ namespace CommonCS
             // A fresh 16-byte nonce for every write, so each request carries a different digest.
             RandomNumberGenerator rng = new RNGCryptoServiceProvider();
             rng.GetBytes(bsNounce);
+            rng.Dispose();
 
             DateTime createdTime = DateTime.Now;
             // UTC to whole seconds with a Z suffix, 20 characters. The same string goes into the
@@ -94,6 +95,7 @@ namespace CommonCS
             System.Security.Cryptography.SHA1 sha1nonce = SHA1.Create();
             // The SHA-1 hash is 20 bytes, which gives a 28-character Base64 string.
             String sPasswordDigest = System.Convert.ToBase64String(sha1nonce.ComputeHash(bnDigest));
+            sha1nonce.Dispose();
 
             // read the security envelope from a file
             string path = HttpContext.Current.Request.MapPath("/Content/Header WS-UsernameToken.xml");
@@ -107,7 +109,7 @@ namespace CommonCS
             // The template supplies the envelope markup. Each bracketed placeholder is replaced
             // with its value, and a placeholder missing from the file simply leaves that value
             // out.
-            text = text.Replace("[username]", sUserName);
+            text = text.Replace("[username]", System.Security.SecurityElement.Escape(sUserName));
             text = text.Replace("[passworddigest]", sPasswordDigest);
             text = text.Replace("[nonce]", System.Convert.ToBase64String(bsNounce));
             text = text.Replace("[created]", sCreated);

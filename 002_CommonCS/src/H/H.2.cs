@@ -312,29 +312,28 @@ namespace H
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(sURL);
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                Stream myStream = httpWebResponse.GetResponseStream();
-                StreamReader myReader = new StreamReader(myStream);
-                sText = myReader.ReadToEnd();
-                myStream.Close();
-                myReader.Close();
-                httpWebResponse.Close();
-                if (sText.IndexOf(sStartMarker) > -1 && sText.IndexOf(sEndMarker) > -1)
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                    Stream myStream = httpWebResponse.GetResponseStream();
+                    StreamReader myReader = new StreamReader(myStream);
+                    sText = myReader.ReadToEnd();
+                    myStream.Close();
+                    myReader.Close();
+                    httpWebResponse.Close();
+                }
+                if (sText.IndexOf(sStartMarker) > -1 && sText.IndexOf(sEndMarker, sText.IndexOf(sStartMarker) + sStartMarker.Length) > -1)
                 {
                     // This takes the text between the end of the first start marker and the first
-                    // end marker. For example, "a[x]b" with "[" and "]" gives "x". If the end
-                    // marker comes first, the length is negative and Substring throws
-                    // ArgumentOutOfRangeException, which the WebException handler does not catch.
-                    sText = sText.Substring(sText.IndexOf(sStartMarker) + sStartMarker.Length, sText.IndexOf(sEndMarker) - sText.IndexOf(sStartMarker) - sStartMarker.Length);
+                    // end marker after it. For example, "a[x]b" with "[" and "]" gives "x".
+                    sText = sText.Substring(sText.IndexOf(sStartMarker) + sStartMarker.Length, sText.IndexOf(sEndMarker, sText.IndexOf(sStartMarker) + sStartMarker.Length) - sText.IndexOf(sStartMarker) - sStartMarker.Length);
                 }
                 else
                     sText = String.Empty;
             }
-            catch (WebException we)
+            catch (WebException)
             {
-                // On a network failure the exception message is returned in place of page text, so
-                // the result cannot be told apart from a page that happened to contain that text.
-                sText = we.Message;
+                // On a network failure nothing is returned, as when the markers are missing.
+                sText = String.Empty;
             }
             return sText;
         }
@@ -355,13 +354,15 @@ namespace H
                     // The timeout is in milliseconds, so 6000 is 6 seconds. A timeout raises a
                     // WebException and is handled as an unknown error.
                     httpWebRequest.Timeout = 6000;
-                    HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                    Stream myStream = httpWebResponse.GetResponseStream();
-                    StreamReader myReader = new StreamReader(myStream);
-                    sText = myReader.ReadToEnd();
-                    myStream.Close();
-                    myReader.Close();
-                    httpWebResponse.Close();
+                    using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                    {
+                        Stream myStream = httpWebResponse.GetResponseStream();
+                        StreamReader myReader = new StreamReader(myStream);
+                        sText = myReader.ReadToEnd();
+                        myStream.Close();
+                        myReader.Close();
+                        httpWebResponse.Close();
+                    }
                     bDone = true;
                 }
                 catch (WebException we)
@@ -451,13 +452,15 @@ namespace H
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(sURL);
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                Stream myStream = httpWebResponse.GetResponseStream();
-                StreamReader myReader = new StreamReader(myStream);
-                sText = myReader.ReadToEnd();
-                myStream.Close();
-                myReader.Close();
-                httpWebResponse.Close();
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                    Stream myStream = httpWebResponse.GetResponseStream();
+                    StreamReader myReader = new StreamReader(myStream);
+                    sText = myReader.ReadToEnd();
+                    myStream.Close();
+                    myReader.Close();
+                    httpWebResponse.Close();
+                }
             }
             catch (WebException we)
             {
@@ -472,9 +475,9 @@ namespace H
             // This keeps the text from the last "<table" that comes before the first occurrence of
             // sMark. If sMark or that "<table" is absent, IndexOf returns -1 and Substring throws.
             string myNewString = sText.Substring(sText.Substring(0, sText.IndexOf(sMark)).LastIndexOf("<table"));
-            // Without Singleline, "." does not match a newline, so the table text must reach its
-            // first "</table>" without a line break, or the match is empty.
-            myNewString = Regex.Match(myNewString, @"<table.+?</table>").Value;
+            // Singleline lets "." cross line breaks, so a table written over several lines is
+            // matched up to its first "</table>".
+            myNewString = Regex.Match(myNewString, @"<table.+?</table>", RegexOptions.Singleline).Value;
 
             myNewString = CleanHTMLtoXML(myNewString);
 
@@ -555,10 +558,11 @@ namespace H
                 }
                 objReader.Close();
             }
+            myCon.Close();
             return result;
         }
 
-        private static string sConnectionPM = "Provider=SQLOLEDB.1;Password=<password>;Persist Security Info=True;User ID=<user>;Initial Catalog=PM;Data Source=geo-db.example;";
+        private static string sConnectionPM { get { return System.Configuration.ConfigurationManager.ConnectionStrings["PM"].ConnectionString; } }
 
 
     }
@@ -647,30 +651,31 @@ namespace H
             bool bResult = false;
             try
             {
-                StreamWriter sw = File.CreateText(sFileName);
-
-                string sOneLine;
-
-                sOneLine = String.Empty;
-                foreach (DataColumn dc in dt.Columns)
+                using (StreamWriter sw = File.CreateText(sFileName))
                 {
-                    sOneLine += dc.ColumnName + ",";
-                }
+                    string sOneLine;
 
-                sOneLine = sOneLine.Substring(0, sOneLine.Length - 1);
-                sw.WriteLine(sOneLine);
-
-                foreach (DataRow dr in dt.Rows)
-                {
                     sOneLine = String.Empty;
-                    for (int i = 0; i < dt.Columns.Count; i++)
+                    foreach (DataColumn dc in dt.Columns)
                     {
-                        sOneLine += dr[i].ToString() + ",";
+                        sOneLine += dc.ColumnName + ",";
                     }
+
                     sOneLine = sOneLine.Substring(0, sOneLine.Length - 1);
                     sw.WriteLine(sOneLine);
+
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        sOneLine = String.Empty;
+                        for (int i = 0; i < dt.Columns.Count; i++)
+                        {
+                            sOneLine += dr[i].ToString() + ",";
+                        }
+                        sOneLine = sOneLine.Substring(0, sOneLine.Length - 1);
+                        sw.WriteLine(sOneLine);
+                    }
+                    sw.Close();
                 }
-                sw.Close();
                 // true is returned only after every row is written and the file is closed.
                 bResult = true;
             }

@@ -21,7 +21,7 @@ namespace H
 {
     public class HInvestment
     {
-        private static string sConnection = @"Provider=SQLOLEDB;Data Source=dbserver.example;Password=<password>;Persist Security Info=True;User ID=<user>;Initial Catalog=Finance;Extended Properties=""MARS_Connection=yes""";
+        private static string sConnection { get { return System.Configuration.ConfigurationManager.ConnectionStrings["Finance"].ConnectionString; } }
         /// <summary>
         /// Estimates a fair price from an industry price-versus-earnings regression on the latest
         /// report on or before dtUpdatetDate. Every output starts at negative infinity and keeps
@@ -89,7 +89,7 @@ namespace H
                                         float fPrice = Convert.ToSingle(oldbDr["Stock_Price"]);
                                         alMonth.Clear();
                                         alEPS2.Clear();
-                                        if (oldbDrSector["EPS_3_Qtrs_Ago"] != System.DBNull.Value)
+                                        if (oldbDr["EPS_3_Qtrs_Ago"] != System.DBNull.Value)
                                         {
                                             // Each point's x value is in days relative to today. A
                                             // quarter ago is -90 days, shifted back by the days
@@ -97,12 +97,12 @@ namespace H
                                             alMonth.Add(-270 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["EPS_3_Qtrs_Ago"]);
                                         }
-                                        if (oldbDrSector["EPS_2_Qtrs_Ago"] != System.DBNull.Value)
+                                        if (oldbDr["EPS_2_Qtrs_Ago"] != System.DBNull.Value)
                                         {
                                             alMonth.Add(-180 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["EPS_2_Qtrs_Ago"]);
                                         }
-                                        if (oldbDrSector["EPS_1_Qtr_Ago"] != System.DBNull.Value)
+                                        if (oldbDr["EPS_1_Qtr_Ago"] != System.DBNull.Value)
                                         {
                                             alMonth.Add(-90 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["EPS_1_Qtr_Ago"]);
@@ -112,22 +112,22 @@ namespace H
                                         // even when every optional column is null.
                                         alMonth.Add(0.0);
                                         alEPS2.Add(dEPSCurrent);
-                                        if (oldbDrSector["Est_EPS_1st_Qtr_Out"] != System.DBNull.Value)
+                                        if (oldbDr["Est_EPS_1st_Qtr_Out"] != System.DBNull.Value)
                                         {
                                             alMonth.Add(90 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["Est_EPS_1st_Qtr_Out"]);
                                         }
-                                        if (oldbDrSector["Est_EPS_2nd_Qtr_Out"] != System.DBNull.Value)
+                                        if (oldbDr["Est_EPS_2nd_Qtr_Out"] != System.DBNull.Value)
                                         {
                                             alMonth.Add(180 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["Est_EPS_2nd_Qtr_Out"]);
                                         }
-                                        if (oldbDrSector["Est_EPS_3rd_Qtr_Out"] != System.DBNull.Value)
+                                        if (oldbDr["Est_EPS_3rd_Qtr_Out"] != System.DBNull.Value)
                                         {
                                             alMonth.Add(270 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["Est_EPS_3rd_Qtr_Out"]);
                                         }
-                                        if (oldbDrSector["Est_EPS_4th_Qtr_Out"] != System.DBNull.Value)
+                                        if (oldbDr["Est_EPS_4th_Qtr_Out"] != System.DBNull.Value)
                                         {
                                             alMonth.Add(360 - ts.TotalDays);
                                             alEPS2.Add(oldbDr["Est_EPS_4th_Qtr_Out"]);
@@ -662,6 +662,7 @@ namespace H
             {
                 MessageBox.Show("Cannot get AVG(Proj_3_5_Yr_Percent_Price_Change)");
             }
+            oldbCnInfo.Close();
             return (fMarketReturn);
         }
         /// <summary>
@@ -718,9 +719,9 @@ namespace H
         public static float GetIndustryBeta3Year(string sSIC_Code, DateTime dtUpdatetDate)
         {
             float fReturned = Single.NegativeInfinity;
+            OleDbConnection oldbCnInfo = new OleDbConnection(sConnection);
             try
             {
-                OleDbConnection oldbCnInfo = new OleDbConnection(sConnection);
                 oldbCnInfo.Open();
                 OleDbCommand oldbCmd = new OleDbCommand("SELECT AVG(Beta_3_Year) AS BetaSIC FROM VLStockDaily WHERE Report_Date = '" + dtUpdatetDate.ToString() + "' AND SIC_Code = ?", oldbCnInfo);
                 oldbCmd.CommandTimeout = 200;
@@ -737,12 +738,12 @@ namespace H
                     oBeta = oldbCmd.ExecuteScalar();
                     fReturned = Convert.ToSingle(oBeta);
                 }
-                oldbCnInfo.Close();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + " in GetIndustryBeta3Year()");
             }
+            oldbCnInfo.Close();
             return fReturned;
         }
         /// <summary>
@@ -1243,9 +1244,11 @@ namespace H
                 // The page shows only the month and day, so the current year is assumed. A date
                 // that would fall in the future is moved back one year, which handles dates around
                 // New Year.
-                DateTime.TryParse(match.Groups["object"].Value.Replace("EDT", ""), out stockAll.dtTradeDate);
-                stockAll.dtTradeDate = new DateTime(DateTime.Now.Year, stockAll.dtTradeDate.Month, stockAll.dtTradeDate.Day);
-                if (stockAll.dtTradeDate > DateTime.Now) stockAll.dtTradeDate = new DateTime(DateTime.Now.Year - 1, stockAll.dtTradeDate.Month, stockAll.dtTradeDate.Day);
+                if (DateTime.TryParse(match.Groups["object"].Value.Replace("EDT", ""), out stockAll.dtTradeDate))
+                {
+                    stockAll.dtTradeDate = new DateTime(DateTime.Now.Year, stockAll.dtTradeDate.Month, stockAll.dtTradeDate.Day);
+                    if (stockAll.dtTradeDate > DateTime.Now) stockAll.dtTradeDate = new DateTime(DateTime.Now.Year - 1, stockAll.dtTradeDate.Month, stockAll.dtTradeDate.Day);
+                }
 
             }
             catch (Exception e)
@@ -1440,13 +1443,14 @@ namespace H
         }
         /// <summary>
         /// Applies T/B/M/K suffixes as powers of 1000 and a % suffix as 0.01. For example, "47.65B"
-        /// becomes 4.765e10 and "12%" becomes 0.12. Unparseable text gives NaN. An empty string
-        /// throws, because the last character is read before the try.
+        /// becomes 4.765e10 and "12%" becomes 0.12. Unparseable or empty text gives NaN.
         /// </summary>
         public static Single ParseFinancialFloat(string s)
         {
             Single f =System.Single.NaN;
             s = s.ToUpper().Trim();
+            if (s.Length == 0)
+                return f;
             Single fScale=1;
             if (s.Substring(s.Length-1)=="T")
             {
@@ -1633,10 +1637,13 @@ namespace H
                 // The &nbsp entities are rewritten as numeric entities so that XmlDocument can
                 // load the HTML as XML.
                 string sBS = match.Value.Replace("&nbsp", "&#160");
+                // XML names are case-sensitive, so the table tags are lower-cased for the lookups
+                // below, whichever case the page writes them in.
+                sBS = Regex.Replace(sBS, @"</?(TABLE|TR|TD)\b", m => m.Value.ToLower(), RegexOptions.IgnoreCase);
                 xDoc.LoadXml(sBS);
-                System.Xml.XmlNode xNode = xDoc.DocumentElement.GetElementsByTagName("TABLE")[0];
-                System.Xml.XmlNodeList xNodeList = ((System.Xml.XmlElement)xNode).GetElementsByTagName("TR");
-                System.Xml.XmlNodeList xNodeListTD = ((System.Xml.XmlElement)xNodeList[0]).GetElementsByTagName("TD");
+                System.Xml.XmlNode xNode = xDoc.DocumentElement.GetElementsByTagName("table")[0];
+                System.Xml.XmlNodeList xNodeList = ((System.Xml.XmlElement)xNode).GetElementsByTagName("tr");
+                System.Xml.XmlNodeList xNodeListTD = ((System.Xml.XmlElement)xNodeList[0]).GetElementsByTagName("td");
                 if (xNodeListTD[0].InnerText.ToUpper().Contains("PERIOD ENDING"))
                 {
                     availableValue = new BalacneSheet[xNodeListTD.Count -1];
@@ -2253,7 +2260,7 @@ namespace H
             OleDbCommand oldbCmd = new OleDbCommand(sQuery, oldbCn);
             oldbCmd.Parameters.AddWithValue("?", sp.sStockDown ?? string.Empty);
             object oReturned = oldbCmd.ExecuteScalar();
-            if (oReturned != System.DBNull.Value)
+            if (oReturned != null && oReturned != System.DBNull.Value)
             {
                 sp.fStockDownPrice = Convert.ToSingle(oReturned);
             }
@@ -2261,7 +2268,7 @@ namespace H
             oldbCmd = new OleDbCommand(sQuery, oldbCn);
             oldbCmd.Parameters.AddWithValue("?", sp.sStockUp ?? string.Empty);
             oReturned = oldbCmd.ExecuteScalar();
-            if (oReturned != System.DBNull.Value)
+            if (oReturned != null && oReturned != System.DBNull.Value)
             {
                 sp.fStockUpPrice = Convert.ToSingle(oReturned);
             }
@@ -2602,10 +2609,13 @@ namespace H
             HtmlWeb hw = new HtmlWeb();
             HtmlDocument hd = hw.Load("http://www.mysmartrend.com/stock-analyst-upgrades-downgrades");
             HtmlNodeCollection hnc = hd.DocumentNode.SelectNodes(@"//html/body/div/div[2]/div/div[2]/div/div[2]/div/ul");
-            dtUpdate = ParseRatingChangePage(sPattern, dtUpdate, listReturn, hnc);
+            // Both pages are read against the last check time; the newer of their dates is kept.
+            DateTime dtLastCheck = dtUpdate;
+            dtUpdate = ParseRatingChangePage(sPattern, dtLastCheck, listReturn, hnc);
             hd = hw.Load("http://www.mysmartrend.com/stock-analyst-upgrades-downgrades?page=2");
             hnc = hd.DocumentNode.SelectNodes(@"//html/body/div/div[2]/div/div[2]/div/div[2]/div/ul");
-            dtUpdate = ParseRatingChangePage(sPattern, dtUpdate, listReturn, hnc);
+            DateTime dtPage2 = ParseRatingChangePage(sPattern, dtLastCheck, listReturn, hnc);
+            dtUpdate = dtPage2 > dtUpdate ? dtPage2 : dtUpdate;
             return listReturn;
         }
         /// <summary>
@@ -2615,7 +2625,7 @@ namespace H
         /// </summary>
         private static DateTime ParseRatingChangePage(string sPattern, DateTime dtUpdate,List<string>listReturn, HtmlNodeCollection hnc)
         {
-            if (hnc.Count == 1)
+            if (hnc != null && hnc.Count == 1)
             {
                 DateTime dtMax = dtUpdate;
                 foreach (HtmlNode hn in hnc[0].Elements("li"))

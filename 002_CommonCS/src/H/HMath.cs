@@ -32,8 +32,10 @@ namespace H {
             if (alx.Count == aly.Count) {
                 double[] dax = new double[alx.Count];
                 double[] day = new double[alx.Count];
-                alx.CopyTo(dax);
-                aly.CopyTo(day);
+                for (int i = 0; i < alx.Count; i++) {
+                    dax[i] = Convert.ToDouble(alx[i]);
+                    day[i] = Convert.ToDouble(aly[i]);
+                }
                 // The whole list is used, so the range passed is 0 to Count-1.
                 bResult = HMath.LinearRegression(day, dax, 0, alx.Count - 1, out da, out db, out dr, out iN, out dyAve, out dxAve, out dystdev, out dxstdev);
             }
@@ -172,16 +174,18 @@ namespace H {
             double dResult = double.NegativeInfinity;
             try {
                 double dVal = 0.0;
+                int iN = 0;
                 if (al.Count > 0) {
                     foreach (Object o in al) {
                         try {
                             dVal += Convert.ToDouble(o);
+                            iN++;
                         }
                         catch (Exception e) {
                             MessageBox.Show(e.Message + " in function AVG()");
                         }
                     }
-                    dResult = dVal / al.Count;
+                    dResult = dVal / iN;
 
                 }
             }
@@ -197,19 +201,21 @@ namespace H {
         public static double STDEV(ArrayList al) {
             double dResult = double.NegativeInfinity;
             double dSum = 0.0;
+            int iN = 0;
             try {
                 if (al.Count > 1) {
                     double dAVG = HMath.AVG(al);
                     foreach (Object o in al) {
                         try {
                             dSum += (Convert.ToDouble(o) - dAVG) * (Convert.ToDouble(o) - dAVG);
+                            iN++;
                         }
                         catch (Exception e) {
                             MessageBox.Show(e.Message + " in function STDEV()");
                         }
                     }
                     // Divides by n, not n-1, so {2,4} gives 1.
-                    dSum = Math.Sqrt(dSum / al.Count);
+                    dSum = Math.Sqrt(dSum / iN);
                 }
                 dResult = dSum;
             }
@@ -255,7 +261,7 @@ namespace H {
                 iE = iS + iDS - 1;
 
                 // The direction is taken from the first and last x only. Equal end values return
-                // 0, not NegativeInfinity.
+                // NegativeInfinity.
                 if (pdx[iSize - 1] > pdx[0]) {
                     iDir = 1;
                 }
@@ -265,7 +271,7 @@ namespace H {
                 else {
                     string sMessage = "x array error in Interpolate()";
                     MessageBox.Show(sMessage);
-                    return 0;
+                    return dRV;
                 }
                 // Multiplying by iDir lets one comparison work for both orders. The window slides
                 // until its last point reaches dx or the array ends.
@@ -309,6 +315,7 @@ namespace H {
                     if (k != j) {
                         if ((pdx[j] - pdx[k]) == 0) {
                             MessageBox.Show("Dividing with zero");
+                            return double.NegativeInfinity;
                         }
                         else {
                             dF *= (dx - pdx[k]) / (pdx[j] - pdx[k]);
