@@ -118,6 +118,7 @@ namespace Bysync
 
                 AddRemoteDirTreeViewItem(new RemoteTreeViewNode() { ic = tvRemotelFileDir.Items, sPath = "" }, "Remote Root");
                 TreeViewItem tviTotalRoot = tvRemotelFileDir.Items[0] as TreeViewItem;
+                tviTotalRoot.DataContext = "";
                 tviTotalRoot.IsExpanded = true;
                 PopulateRemoteFileItems("", tviTotalRoot.Items);
             }
@@ -174,6 +175,7 @@ namespace Bysync
                 System.Drawing.Icon ic2 = System.Drawing.Icon.ExtractAssociatedIcon(sFile);              
                 
                 ImageSource icTemp = Imaging.CreateBitmapSourceFromHIcon(ic2.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                ic2.Dispose();
                 Image imHeader = new Image();
                 imHeader.Source = icTemp;
                 imHeader.Width = 16;
@@ -358,6 +360,7 @@ namespace Bysync
                         {
                             System.Drawing.Icon ic1 = System.Drawing.Icon.ExtractAssociatedIcon(sLocalFilePath);
                             ImageSource icTemp = Imaging.CreateBitmapSourceFromHIcon(ic1.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            ic1.Dispose();
                             imHeader.Source = icTemp;
                             imHeader.Width = 16;
                             imHeader.Height = 16;
@@ -483,10 +486,9 @@ namespace Bysync
             catch (Exception e)
             {
                 MessageBox.Show("Error in CreateFtpWebRequest(): " + e.Message);
+                throw;
             }
 
-            // If building the request fails, this returns null after showing a message, so the
-            // caller then fails on its first member access.
             return ftpWebRequest;
         }
 
@@ -505,8 +507,8 @@ namespace Bysync
             {
                 case "tvLocalFileDir":
                     string sLocalPath = tvItem.DataContext as string;
-                    // The root items carry their label as DataContext, which is why it is mapped
-                    // back to a real path here.
+                    // A root item that still carries its label as DataContext is mapped back to a
+                    // real path here.
                     if (sLocalPath == "Local Root")
                         sLocalPath = Bysync.Properties.Settings.Default.LastFileLocation;
                     PopulateLocalFileItems(sLocalPath, tvItem.Items);
@@ -822,6 +824,9 @@ namespace Bysync
             return listFiles;
         }
 
+        // Workers for listing, publishing and downloading call this at once; the cache is a
+        // plain Dictionary, so one call runs at a time.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static List<Match> GetRemoteDirDetails(string sDir)
         {
             #region clean outdate items  
@@ -1158,10 +1163,12 @@ namespace Bysync
             Byte[] bytes = File.ReadAllBytes(fi.File);
 
             request.ContentLength = bytes.Length;
-            Stream r = request.GetRequestStream();
-            r.WriteTimeout = iUploadTimeout * 60000;
-            r.Write(bytes, 0, bytes.Length);
-            r.Close();
+            using (Stream r = request.GetRequestStream())
+            {
+                r.WriteTimeout = iUploadTimeout * 60000;
+                r.Write(bytes, 0, bytes.Length);
+                r.Close();
+            }
 
             FtpWebResponse response = (FtpWebResponse)request.GetResponse();
             response.Close();
@@ -1229,6 +1236,9 @@ namespace Bysync
 
         }
 
+        // Upload workers started from several dialogs write the same Sync.xml, so one write runs at
+        // a time.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void RecordSyncData(App.FileItem fi)
         {
             DataSet ds = new DataSet();
@@ -1431,13 +1441,22 @@ namespace Bysync
                 {
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-                    if (tvi.Tag.ToString().StartsWith("Directory."))
+                    try
                     {
-                        DeleteRemoteDir(sPath);
+                        if (tvi.Tag.ToString().StartsWith("Directory."))
+                        {
+                            DeleteRemoteDir(sPath);
+                        }
+                        else
+                        {
+                            DeleteRemoteFile(sPath);
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        DeleteRemoteFile(sPath);
+                        Mouse.OverrideCursor = null;
+                        MessageBox.Show("Remote item deletion failed: " + ex.Message);
+                        return;
                     }
 
                     lblStatus.Content = "Remote item deletion completed";
@@ -1532,7 +1551,7 @@ namespace Bysync
 
             List<string> listFiles = new List<string>();
 
-            if (ic.Items.Count > 0)
+            if (ic.Tag.ToString().StartsWith("Directory."))
             {
                 listFiles = GetAllfilteredFiles(sSelectedPath);
             }
@@ -1572,9 +1591,7 @@ namespace Bysync
 
             ObservableCollection<App.FileItem> listFileItems = new ObservableCollection<App.FileItem>();
 
-            // "Contains Dir" matches the "Directory." tag prefix. A file whose name contains "Dir"
-            // has the tag "File.<name>" and is also treated as a directory.
-            if (sSelectedRemoteNodeTag.Contains("Dir"))//a directory is selected
+            if (sSelectedRemoteNodeTag.StartsWith("Directory."))//a directory is selected
             {
                 listFileItems = GetAllRemoteFiles(sSelectedRemoteNodeDataContext);
             }

@@ -199,7 +199,7 @@ namespace Bysync
                 tbFTPServer.Text = tbFTPServer.Text.Remove(tbFTPServer.Text.Length - 1);
             }
 
-            if (!tbFTPServer.Text.ToUpper().StartsWith("FTP"))
+            if (!tbFTPServer.Text.ToUpper().StartsWith("FTP://"))
             {
                 tbFTPServer.Text = @"ftp://" + tbFTPServer.Text;
             }
@@ -222,17 +222,17 @@ namespace Bysync
                 request.Method = WebRequestMethods.Ftp.ListDirectory;
                 request.UsePassive = cbPassive.IsChecked.Value;
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-
-                StreamReader sreader = new StreamReader(response.GetResponseStream());
-
-                string str;
-                // The listing is read to the end only to confirm it can be retrieved; its lines
-                // are discarded.
-                do
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+                using (StreamReader sreader = new StreamReader(response.GetResponseStream()))
                 {
-                    str = sreader.ReadLine();
-                } while (str != null);
+                    string str;
+                    // The listing is read to the end only to confirm it can be retrieved; its
+                    // lines are discarded.
+                    do
+                    {
+                        str = sreader.ReadLine();
+                    } while (str != null);
+                }
 
                 lblFTPTestResult.Foreground = new SolidColorBrush(Colors.Green);
                 lblFTPTestResult.Content = "Test succeeded.";
@@ -250,9 +250,8 @@ namespace Bysync
         {
             string[] saSites = Properties.Settings.Default.RecentSites.Split(new string[] {","}, StringSplitOptions.RemoveEmptyEntries);
             List<string> lstSites = new List<string>(saSites);
-            // Unlike OKButton_Click, the text is not trimmed here, so a path with spaces around it
-            // is not found.
-            lstSites.Remove(tbFileLocation.Text);
+            // Trimmed as in OKButton_Click, which stores the trimmed path.
+            lstSites.Remove(tbFileLocation.Text.Trim());
 
             if (lstSites.Count() > 0)
             {
