@@ -1,8 +1,3 @@
-#region
-
-
-#endregion
-
 namespace CommonCS
 {
     /// <summary>

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows;
 
 using System.IO;
-using System.Linq;
 
 using System.Timers;
 using System.Windows.Threading;
