@@ -31,7 +31,7 @@ namespace CommonCS
         /// <summary>
         /// Key returns the same value as Name.
         /// </summary>
-        private string _key = "Security";
+        private string _key = CustomHeaderNames.CustomHeaderName;
 
         /// <summary>
         /// create a custom security token
@@ -51,7 +51,7 @@ namespace CommonCS
         {
             get
             {
-                return "Security";
+                return CustomHeaderNames.CustomHeaderName;
             }
         }
 
@@ -62,7 +62,7 @@ namespace CommonCS
         {
             get
             {
-                return "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
+                return CustomHeaderNames.CustomHeaderNamespace;
             }
         }
 
@@ -98,12 +98,9 @@ namespace CommonCS
             sha1nonce.Dispose();
 
             // read the security envelope from a file
-            string path = HttpContext.Current.Request.MapPath("/Content/Header WS-UsernameToken.xml");
-
             // MapPath needs HttpContext.Current, so this header can only be written during an
             // ASP.NET request; outside one, a NullReferenceException is thrown.
-            string filePath = HttpContext.Current.Request.MapPath("/Content/Header WS-UsernameToken.xml");
-            string sOutputText = File.ReadAllText(filePath);
+            string path = HttpContext.Current.Request.MapPath("/Content/Header WS-UsernameToken.xml");
 
             string text = File.ReadAllText(path);
             // The template supplies the envelope markup. Each bracketed placeholder is replaced
