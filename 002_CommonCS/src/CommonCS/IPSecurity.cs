@@ -155,11 +155,11 @@ namespace CommonCS
             MediaClient mc = new MediaClient(binding, endpoint);
             mc.Endpoint.Behaviors.Add(new CustomeBehavior(sUserName, sPassword));
             Uri u = new Uri(sAddressMediaService);
-            string sReplaceUriAhth = u.Host;
+            string sReplaceUriAuth = u.Host;
             // Uri.Port gives the scheme default (80 for http) when none is written, so the host
             // always carries an explicit port here.
             if(u.Port >= 0)
-                sReplaceUriAhth += ":" + u.Port;
+                sReplaceUriAuth += ":" + u.Port;
             string sRTSPoverHTTPUrl = string.Empty;
             int iSnapShotHighestWDResolution = 0;
             int iSnapShotDistanceFromIDealResolution = int.MaxValue;
@@ -170,12 +170,12 @@ namespace CommonCS
                 if (p.VideoEncoderConfiguration != null)
                 {
                     MediaUri mu = mc.GetSnapshotUri(p.token);
-                    string sSnapshotURL = GetCorrectedONVIFUrl(sReplaceUriAhth, mu.Uri);
+                    string sSnapshotURL = GetCorrectedONVIFUrl(sReplaceUriAuth, mu.Uri);
                     MediaUri muStream = mc.GetStreamUri(new StreamSetup() { Stream = StreamType.RTPUnicast, Transport = new Transport() { Protocol = TransportProtocol.HTTP } }, p.token);
                     sRTSPoverHTTPUrl = muStream.Uri;
                     ProfileInfo pinf = new ProfileInfo()
                     {
-                        sSnapshotURL = GetCorrectedONVIFUrl(sReplaceUriAhth, mu.Uri),
+                        sSnapshotURL = sSnapshotURL,
                         sRTSPoverHTTPUrl = sRTSPoverHTTPUrl
                     };
                     // Keyed by profile token, so a repeated token overwrites the earlier entry.
@@ -184,18 +184,17 @@ namespace CommonCS
                     int iH = p.VideoEncoderConfiguration.Resolution.Height;
                     SnapShotInfo sinf = new SnapShotInfo()
                     {
-                        sRUL = GetCorrectedONVIFUrl(sReplaceUriAhth, mu.Uri),
+                        sRUL = sSnapshotURL,
                         sResolution = iW.ToString() + "x" + iH.ToString()
                     };
                     // Keyed by pixel count, so two profiles with the same resolution leave only
                     // the later one here.
-                    dSnap[(p.VideoEncoderConfiguration.Resolution.Width * p.VideoEncoderConfiguration.Resolution.Height)] = sinf;
+                    dSnap[iW * iH] = sinf;
                     if (iW <= 720 && iH <= 600)
                     {
                         if ((iW * iH) > iSnapShotHighestWDResolution)
                         {
                             iSnapShotHighestWDResolution = iW * iH;
-                            string sCommentforSnapshot = p.Name + " " + iW + "x" + iH;
                         }
                     }
                     // Picks the snapshot whose pixel count is closest to 640x480 (307200).
@@ -204,10 +203,9 @@ namespace CommonCS
                     // keeps the slot.
                     if (Math.Abs((iW * iH) - (640 * 480)) < iSnapShotDistanceFromIDealResolution)
                     {
-                        sSnapShotUri = GetCorrectedONVIFUrl(sReplaceUriAhth, mu.Uri);
+                        sSnapShotUri = sSnapshotURL;
                         iSnapShotDistanceFromIDealResolution = Math.Abs((iW * iH) - (640 * 480));
                     }
-                    string sEncoding = p.VideoEncoderConfiguration.Encoding;
                 }
             }
             return dRet;
@@ -387,8 +385,8 @@ namespace CommonCS
             string sRetUrl = string.Empty;
             string s = sAddress.Replace("\n", "");
             Uri u = new Uri(sAddress);
-            string replaceUriAhth = u.GetLeftPart(UriPartial.Authority);
-            sRetUrl = s.Replace(replaceUriAhth, "http://" + sAddressBase);
+            string replaceUriAuth = u.GetLeftPart(UriPartial.Authority);
+            sRetUrl = s.Replace(replaceUriAuth, "http://" + sAddressBase);
             return sRetUrl;
         }
     
