@@ -118,10 +118,7 @@ namespace CommonCS
             listData.AddRange(BitConverter.GetBytes(entry_count).Reverse<byte>());
             foreach (uint sampleNumber in listSampleNumber)
             {
-                // In an unchecked context the cast keeps the bit pattern, so the four bytes
-                // written are the same as for the uint.
-                int index = (int)sampleNumber;
-                listData.AddRange(BitConverter.GetBytes(index).Reverse<byte>());
+                listData.AddRange(BitConverter.GetBytes(sampleNumber).Reverse<byte>());
             }
         }
 
@@ -247,12 +244,12 @@ namespace CommonCS
             
             // The first flags byte carries only sample_depends_on in its low two bits, and the
             // upper six bits stay zero.
-            byte b = (byte)((sample_depends_on & 0x03));
-            listData.Add((byte)b);
+            byte b = (byte)(sample_depends_on & 0x03);
+            listData.Add(b);
             // Bit layout: is_depended_on in bits 7-6, has_redundancy in bits 5-4, padding in bits
             // 3-1, difference flag in bit 0. For example 1, 0, 0, true gives 0x41.
-            b = (byte)(((sample_is_depended_on & 0x03) << 6)|((sample_has_redundancy & 0x03) << 4) | ((sample_padding_value & 0x07) << 1) | (sample_is_difference_sample? (byte)1 : (byte)0));
-            listData.Add((byte)b);
+            b = (byte)(((sample_is_depended_on & 0x03) << 6)|((sample_has_redundancy & 0x03) << 4) | ((sample_padding_value & 0x07) << 1) | (sample_is_difference_sample? 1 : 0));
+            listData.Add(b);
             // The payload comes to 16 bytes of ids, durations and sizes, 2 flag bytes and a 16-bit
             // priority.
             listData.AddRange(BitConverter.GetBytes(sample_degradation_priority).Reverse<byte>());

@@ -256,9 +256,7 @@ namespace CommonCS
             }
             foreach(UInt32 u in matrix)
             {
-                // The cast keeps the bit pattern, so the bytes written equal the uint value.
-                Int32 i = (Int32)u;
-                listData.AddRange(BitConverter.GetBytes(i).Reverse());
+                listData.AddRange(BitConverter.GetBytes(u).Reverse());
             }
             foreach(UInt32 u in pre_defined)
             {
@@ -275,7 +273,7 @@ namespace CommonCS
         public uint creation_time { get; set; }
         public uint modification_time { get; set; }
         public uint track_ID { get; set; }
-        UInt32 reserveed;
+        UInt32 reserved;
         public uint duration { get; set; }
         UInt32[] aui_reserved = new uint[2];
         short layer;
@@ -304,7 +302,7 @@ namespace CommonCS
             listData.AddRange(BitConverter.GetBytes(creation_time).Reverse());
             listData.AddRange(BitConverter.GetBytes(modification_time).Reverse()); 
             listData.AddRange(BitConverter.GetBytes(track_ID).Reverse()); 
-            listData.AddRange(BitConverter.GetBytes(reserveed).Reverse());
+            listData.AddRange(BitConverter.GetBytes(reserved).Reverse());
             listData.AddRange(BitConverter.GetBytes(duration).Reverse());
             foreach (UInt32 uItem in aui_reserved)
             {
@@ -394,7 +392,7 @@ namespace CommonCS
         {
             base.PopulateData();
             listData.AddRange(BitConverter.GetBytes(pre_defined).Reverse());
-            listData.AddRange((BitConverter.GetBytes(handler_type)));
+            listData.AddRange(BitConverter.GetBytes(handler_type));
             foreach (UInt32 uItem in reserved)
             {
                 listData.AddRange(BitConverter.GetBytes(uItem).Reverse());
