@@ -72,30 +72,28 @@ namespace H {
             double dxx = 0, dyy = 0, dx = 0, dy = 0, dxy = 0, d;
             // Inclusive range, so iStart=2 and iEnd=5 give iN=4.
             iN = iEnd - iStart + 1;
-            // In this loop dx accumulates the y values and dy the x values; every formula below
-            // relies on that swapped naming.
             for (int i = iStart; i <= iEnd; i++) {
                 dxx += dax[i] * dax[i];
                 dyy += day[i] * day[i];
-                dx += day[i];
-                dy += dax[i];
+                dy += day[i];
+                dx += dax[i];
                 dxy += dax[i] * day[i];
             }
             // d is n*Sum(x^2) - (Sum x)^2, which is zero only when every x is equal, so no slope
             // exists.
-            d = (double)iN * dxx - dy * dy;
+            d = iN * dxx - dx * dx;
             if (d == 0) {
                 bResult = false;
             }
             else {
                 // Intercept: (Sum x^2 * Sum y - Sum x * Sum xy) / d.
-                da = (dxx * dx - dy * dxy) / d;
+                da = (dxx * dy - dx * dxy) / d;
                 // Slope: (n*Sum xy - Sum x * Sum y) / d. For x = 1,2,3 and y = 2,4,6 this gives
                 // d=6, db=2 and da=0.
-                db = ((double)iN * dxy - dy * dx) / d;
-                double dxs = dxx - dy * dy / iN;
-                double dys = dyy - dx * dx / iN;
-                double dsp = dxy - (dy * dx) / iN;
+                db = (iN * dxy - dx * dy) / d;
+                double dxs = dxx - dx * dx / iN;
+                double dys = dyy - dy * dy / iN;
+                double dsp = dxy - (dx * dy) / iN;
                 // A zero product means one variable is constant, which leaves the correlation
                 // coefficient undefined.
                 if (Math.Sqrt(dxs * dys) == 0) {
@@ -103,8 +101,8 @@ namespace H {
                 }
                 else {
                     dr = dsp / Math.Sqrt(dxs * dys);
-                    dyAve = dx / iN;
-                    dxAve = dy / iN;
+                    dyAve = dy / iN;
+                    dxAve = dx / iN;
                     // Population standard deviation, divided by n rather than n-1.
                     dystdev = Math.Sqrt(dys / iN);
                     dxstdev = Math.Sqrt(dxs / iN);
@@ -269,8 +267,7 @@ namespace H {
                     iDir = -1;
                 }
                 else {
-                    string sMessage = "x array error in Interpolate()";
-                    MessageBox.Show(sMessage);
+                    MessageBox.Show("x array error in Interpolate()");
                     return dRV;
                 }
                 // Multiplying by iDir lets one comparison work for both orders. The window slides
