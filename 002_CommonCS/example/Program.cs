@@ -10,7 +10,7 @@ using H;
 namespace CommonCS.Example
 {
     /// <summary>
-    /// A few of CommonCS's jobs on the program's own input: a password kept encrypted, a regression
+    /// A few of CommonCS's helpers on the program's own input: a password kept encrypted, a regression
     /// of prices, financial figures read from text, and a small MP4 file header.
     /// Usage: mono CommonCS.Example.exe [password] [price ...]
     /// </summary>

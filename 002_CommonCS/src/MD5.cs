@@ -2,8 +2,7 @@ using System.Collections.Generic;
 
 class NameIndex {
     /// <summary>
-    /// This static field is never assigned in the code shown, so it stays null until some other
-    /// code sets it.
+    /// Never assigned in this library, so it stays null until a caller sets it.
     /// </summary>
     internal static System.Collections.Generic.Dictionary<string,int> Indices;
 }

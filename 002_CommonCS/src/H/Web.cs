@@ -18,18 +18,18 @@ namespace H {
         /// into child containers. It returns the first match found, or null.
         /// </summary>
         public static Control FindControlExhaustive(Control cParent, string sID) {
-            Control C = cParent.FindControl(sID);
-            if (C == null) {
+            Control ctlReturned = cParent.FindControl(sID);
+            if (ctlReturned == null) {
                 foreach (Control c in cParent.Controls) {
                     if (c.Controls.Count > 0) {
-                        C = H.Web.FindControlExhaustive(c, sID);
-                        if (C != null) {
+                        ctlReturned = FindControlExhaustive(c, sID);
+                        if (ctlReturned != null) {
                             break;
                         }
                     }
                 }
             }
-            return C;
+            return ctlReturned;
         }
         /// <summary>
         /// Any send failure is swallowed. SmtpClient takes its host and port from the application
