@@ -427,10 +427,10 @@ namespace H
                         // quarters to give the projected year's earnings. If only two estimates
                         // exist, it covers only half a year.
                         fProjectedEarning = (float ) dEPSPrediction*alEarnings.Count;
-                        float fDPriceAtTheEndOfTheYear = (float)(fProjectedEarning *fProjectedPE);
+                        float fDPriceAtTheEndOfTheYear = fProjectedEarning *fProjectedPE;
                         // This discounts one year at the expected rate. For example, a projected
                         // price of 60 at 0.15 gives 60 / 1.15 ≈ 52.17.
-                        fFairPrice = (float)(fDPriceAtTheEndOfTheYear / (1 + fExpectedROR));
+                        fFairPrice = fDPriceAtTheEndOfTheYear / (1 + fExpectedROR);
                         bSucceeded = true;
                     }
                     else
@@ -554,7 +554,7 @@ namespace H
                                 fProjectedPE = Convert.ToSingle(oldbDr["Proj_3_5_Yr_P_E"]);
                             }
 
-                            float fDPriceAtTheEndOfTheYear = (float)(fAve * fProjectedPE);
+                            float fDPriceAtTheEndOfTheYear = fAve * fProjectedPE;
                             // Add the dividend
                             sQuery = "SELECT Annual_Dividend FROM KeyStatistics WHERE Ticker = ? AND Log_Date = '" + dtUpdatetDate.ToShortDateString() + "'";
                             OleDbCommand oldbCmdKS = new OleDbCommand(sQuery, oldbCnInfo);
@@ -763,7 +763,7 @@ namespace H
                 object oBeta = oldbCmd.ExecuteScalar();
                 if (oBeta != System.DBNull.Value)
                 {
-                    fReturned = (float)Convert.ToSingle(oBeta);
+                    fReturned = Convert.ToSingle(oBeta);
                 }
                 oldbCnInfo.Close();
             }
