@@ -117,10 +117,10 @@ namespace Bysync
                 PopulateLocalFileItems(Bysync.Properties.Settings.Default.LastFileLocation, tviLocalRoot.Items);
 
                 AddRemoteDirTreeViewItem(new RemoteTreeViewNode() { ic = tvRemotelFileDir.Items, sPath = "" }, "Remote Root");
-                TreeViewItem tviTotalRoot = tvRemotelFileDir.Items[0] as TreeViewItem;
-                tviTotalRoot.DataContext = "";
-                tviTotalRoot.IsExpanded = true;
-                PopulateRemoteFileItems("", tviTotalRoot.Items);
+                TreeViewItem tviRemoteRoot = tvRemotelFileDir.Items[0] as TreeViewItem;
+                tviRemoteRoot.DataContext = "";
+                tviRemoteRoot.IsExpanded = true;
+                PopulateRemoteFileItems("", tviRemoteRoot.Items);
             }
 
             imageDownload.Width = 0;
@@ -467,7 +467,7 @@ namespace Bysync
                 // skipped so the URI has no doubled slash.
                 string sFTPPath = dictSettings["FTPServer"] + "/";
 
-                if (!String.IsNullOrEmpty(dictSettings["FTPDirectory"].ToString()))
+                if (!String.IsNullOrEmpty(dictSettings["FTPDirectory"]))
                 {
                     sFTPPath = sFTPPath + dictSettings["FTPDirectory"] + "/";
                 }
@@ -549,7 +549,7 @@ namespace Bysync
             icSelected = tvLocalFileDir.SelectedItem as ItemsControl;
             if (icSelected == null)
             {
-                icSelected = tvLocalFileDir as ItemsControl;
+                icSelected = tvLocalFileDir;
                 sSelectedPath = Bysync.Properties.Settings.Default.LastFileLocation;
             }
             else
@@ -1107,8 +1107,6 @@ namespace Bysync
 
                 foreach (App.FileItem fi in listFiles)
                 {
-                    DateTime st = DateTime.Now;
-
                     if (fi.Selected)
                     {
                         try
@@ -1117,8 +1115,6 @@ namespace Bysync
                         }
                         catch (Exception ex)
                         {
-                            TimeSpan ts = DateTime.Now - st;
-                            double dSeconds = ts.TotalSeconds;
                             MessageBox.Show("Error in uploading file: " + fi.File + ".  Message: " + ex.Message + "  One possible reason is that a file upload file has exceeded the timeout limit (min):" + iUploadTimeout.ToString());
                         }
                     }
@@ -1330,13 +1326,12 @@ namespace Bysync
                     // This must be computed exactly as RecordSyncData stores "Local" (length plus
                     // last-write ticks). Otherwise every file reads as LocalChanged.
                     long lLocalFileSize = fi.Length + fi.LastWriteTime.Ticks;
-                    long lRemoteFileLastModifiedFromServerTick = lRemoteFileLastModifiedTick;
                     long lLocalFileLastSyncedSize = Convert.ToInt64(dr["Local"]);
                     long lRemoteFileLastSyncedTimeStamp = Convert.ToInt64(dr["Remote"]);
 
                     // Both sides are tested first, so a file changed locally and remotely is
                     // reported as BothChanged and never as only one of the two.
-                    if ((lLocalFileSize != lLocalFileLastSyncedSize) && (lRemoteFileLastModifiedFromServerTick != lRemoteFileLastSyncedTimeStamp))
+                    if ((lLocalFileSize != lLocalFileLastSyncedSize) && (lRemoteFileLastModifiedTick != lRemoteFileLastSyncedTimeStamp))
                     {
                         sResult = "BothChanged";
                     }
@@ -1344,7 +1339,7 @@ namespace Bysync
                     {
                         sResult = "LocalChanged";
                     }
-                    else if (lRemoteFileLastModifiedFromServerTick != lRemoteFileLastSyncedTimeStamp)
+                    else if (lRemoteFileLastModifiedTick != lRemoteFileLastSyncedTimeStamp)
                     {
                         sResult = "RemoteChanged";
                     }
